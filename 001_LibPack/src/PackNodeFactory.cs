@@ -20,8 +20,9 @@ namespace LibPack
             Array.Copy(byteSignature, node.Signature, byteSignature.Length);
 
             node.FileName = new byte[280];
-            node.FileNameLen = (int)strFileName.Length;
             byte[] byteFileName = Encode.GetBytes(strFileName);
+            // The encoded byte count, which is how many of the 280 bytes UnPackNode reads back.
+            node.FileNameLen = byteFileName.Length;
             // A name encoding to more than 280 bytes makes Array.Copy throw; shorter names leave
             // trailing zeros.
             Array.Copy(byteFileName, node.FileName, byteFileName.Length);

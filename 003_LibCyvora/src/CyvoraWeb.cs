@@ -33,8 +33,8 @@ namespace LibCyvora
         static string WelrizaInfoValue = String.Empty;
 
         /// <summary>
-        /// Static, so the offset found on one call is carried into the next call's search for the
-        /// info key.
+        /// Where the info key's value starts on the page of the last call; the version and
+        /// checksum are searched from there.
         /// </summary>
         static int WelrizaKeyStartPos = 0;
 
@@ -50,7 +50,8 @@ namespace LibCyvora
             {
                 return false;
             }
-            if (!_ParseHtmlValue(strWebString, WelrizaInfoKey, WelrizaKeyStartPos, ref WelrizaInfoValue, ref nCurKeyIndex))
+            // Each call searches the page from its start for the info key.
+            if (!_ParseHtmlValue(strWebString, WelrizaInfoKey, 0, ref WelrizaInfoValue, ref nCurKeyIndex))
             {
                 return false;
             }

@@ -27,8 +27,8 @@ namespace SyteRa
         {
             // Starts at -1 so the first Interlocked.Increment hands out index 0.
             m_nArrIndex = -1;
-            // -1 means no failure yet; the first failure writes the header line.
-            m_errorCount = -1;
+            // 0 means no failure yet; the first failure writes the header line.
+            m_errorCount = 0;
             m_nProcSize = 0;
             m_bDone = true;
         }
@@ -42,7 +42,11 @@ namespace SyteRa
         {
             m_workFileList = lstFiles;
             m_strOutDir = strOutDir;
-            if (OperateFilePaths(DoDownload))
+            m_lstError = new List<string>();
+            bool bResult = OperateFilePaths(DoDownload);
+            // Set once after the workers end, so it holds every failed path of the job.
+            m_filePathList.ErrorPaths = m_lstError.ToArray();
+            if (bResult)
             {
 
                 return true;
@@ -110,7 +114,6 @@ namespace SyteRa
                 // Each index goes to exactly one worker. The loop ends when the counter passes the
                 // list length.
                 int i = Interlocked.Increment(ref m_nArrIndex);
-                List<string> lstErr = new List<string>();
                 while (i < m_workFileList.Length)
                 {
                     string strPath = m_workFileList[i];
@@ -145,14 +148,14 @@ namespace SyteRa
                             nRetryCount--;
                             if (nRetryCount == 0)
                             {
-                                if(m_errorCount == -1)
+                                // The first failure is numbered 1.
+                                int nError = Interlocked.Increment(ref m_errorCount);
+                                if(nError == 1)
                                     m_filePathList.ErrorMessages += "下载文件失败：\n";
-                                Interlocked.Increment(ref m_errorCount);
 
-                                lstErr.Add(strPath);
-                                // Because the counter starts at -1, the first failure is numbered
-                                // 0.
-                                m_filePathList.ErrorMessages += (m_errorCount + "." + strPath + "原因：" + strReason + "\n");
+                                lock (m_lstError)
+                                    m_lstError.Add(strPath);
+                                m_filePathList.ErrorMessages += (nError + "." + strPath + "原因：" + strReason + "\n");
                                 LOG.WriteLine("Error:下载文件失败：" + strPath + "\n");
 
                                 Form_UpdateProcessBar(m_workFileList.Length);
@@ -165,7 +168,6 @@ namespace SyteRa
                     i = Interlocked.Increment(ref m_nArrIndex);
                     Form_UpdateProcessBar(m_workFileList.Length);
                 }
-                m_filePathList.ErrorPaths = lstErr.ToArray();
             }
             catch (Exception)
             {
@@ -247,7 +249,6 @@ namespace SyteRa
 
         void backgroundWorker_Finished()
         {
-            // A job without failures still reads -1 here; it is reported as 0.
             if (m_errorCount < 0)
                 m_errorCount = 0;
             // m_bDone is already true, so this skips the loop and only clears the dots.
@@ -272,7 +273,8 @@ namespace SyteRa
         int s_nIndexUpdate;
 
         int m_nArrIndex = -1;
-        int m_errorCount = -1;
+        int m_errorCount = 0;
+        List<string> m_lstError = new List<string>();
 
         bool m_bCancel = false;
         bool m_bPause = false;

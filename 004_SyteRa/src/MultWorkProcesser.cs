@@ -37,7 +37,7 @@ namespace SyteRa
             if (!strPath.StartsWith("client/cachedshaders/") && !strPath.StartsWith("client/cachedshaders_editor/"))
                 return false;
             string fileName = FileHelper.GetFileNameNoExt(strPath);
-            if (!fileName.StartsWith("{") && fileName.EndsWith("}"))
+            if (!fileName.StartsWith("{") || !fileName.EndsWith("}"))
                 return false;
             // String.Compare here is case-sensitive, so "BIN" does not count.
             if (String.Compare(FileHelper.GetExtension(strPath), "bin") != 0)
@@ -112,6 +112,7 @@ namespace SyteRa
                         nRetryCount--;
                         if (nRetryCount == 0)
                         {
+                            Interlocked.Increment(ref m_errorCount);
                             m_filePathList.ErrorMessages += ("下载文件失败: " + strPath + "原因：" + strReason + "\n");
                             lstError.Add(strPath);
                         }

@@ -31,7 +31,7 @@ namespace UpdaterForPak5
                 bInNet = (string.Compare(e.Args[1], "/innet") == 0);
             }
 
-            CommonClassLibrary.LOG.SetAppLogName("UpdaterForPak5");
+            LibCyvora.CyvoraLog.SetAppLogName("UpdaterForPak5");
             try
             {
                 string downloadconfigfile = "Pak5Config_outnet.ini";
@@ -46,12 +46,12 @@ namespace UpdaterForPak5
                 // A zero or negative result counts as failure.
                 if (CommonClassLibrary.PakFileSystemProxy.InitializeKMemory("") <= 0)
                 {
-                    CommonClassLibrary.LOG.WriteLine("Error: InitializeKMemory failed...");
+                    LibCyvora.CyvoraLog.WriteLine("Error: InitializeKMemory failed...");
                     throw new Exception("InitializeKMemory failed");
                 }
                 if (CommonClassLibrary.PakFileSystemProxy.g_InitHttpFile(configfilepath) <= 0)
                 {
-                    CommonClassLibrary.LOG.WriteLine("Error: g_InitHttpFile failed...");
+                    LibCyvora.CyvoraLog.WriteLine("Error: g_InitHttpFile failed...");
                     throw new Exception("g_InitHttpFile failed");
                 }
                 MainWindow maxWindow = new MainWindow();
