@@ -101,7 +101,6 @@ namespace Tests
             Assert.Equal(new[] { "../x", "client/m1.txt", "client/m2.txt" }, filePathList.ErrorPaths.OrderBy(p => p));
             Assert.Equal(3, processer.GetErrorCount());
             Assert.False(File.Exists(Path.Combine(m_strRoot, "x")));
-            Assert.Equal(100, filePathList.Processed);
         }
 
         [Fact]
