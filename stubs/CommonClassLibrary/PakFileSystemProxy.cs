@@ -9,12 +9,13 @@ namespace CommonClassLibrary
 {
     public class PakFileSystemProxy
     {
-        static string s_strRootPath = string.Empty;
         static string s_strServer = string.Empty;
 
+        /// <summary>
+        /// Downloads here go to full local paths, so the root path is not needed.
+        /// </summary>
         public static void g_SetRootPath(string strRootPath)
         {
-            s_strRootPath = strRootPath;
         }
 
         public static int InitializeKMemory(string strConfig)
