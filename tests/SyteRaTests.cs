@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using CommonClassLibrary;
 using SyteRa;
 using Xunit;
@@ -22,7 +24,7 @@ namespace Tests
         public SyteRaTests()
         {
             string strServer = Path.Combine(m_strRoot, "srv", "pub") + Path.DirectorySeparatorChar;
-            string[] arrFiles = { "client/a.txt", "client/data/b.dat", "client/data/sub/deep/c.dat", "client/other/d.dat" };
+            string[] arrFiles = { "readme.txt", "client/a.txt", "client/data/b.dat", "client/data/sub/deep/c.dat", "client/other/d.dat" };
             StringBuilder sbList = new StringBuilder("client/\nclient/data/\n");
             foreach (string strFile in arrFiles)
             {
@@ -95,6 +97,11 @@ namespace Tests
             DownloadProcesser processer = new DownloadProcesser();
             processer.Set(filePathList, 2);
             string[] arrFiles = { "client/a.txt", "client/data/", "client/m1.txt", "client/data/b.dat", "client/m2.txt", "../x" };
+            // A cancelled job leaves the processer ready for the next one.
+            Task<bool> taskCancelled = Task.Run(() => processer.Do(Enumerable.Repeat("client/m0.txt", 2000).ToArray(), strOut));
+            SpinWait.SpinUntil(() => !processer.Completed());
+            Assert.True(processer.Cancel());
+            Assert.False(taskCancelled.Result);
 
             Assert.True(processer.Do(arrFiles, strOut));
             Assert.Equal("client/data/b.dat", File.ReadAllText(Path.Combine(strOut, "client/data/b.dat")));
@@ -107,9 +114,13 @@ namespace Tests
         public void LinkCheckerFindsLinkedFolders()
         {
             Directory.CreateDirectory(Path.Combine(SettingStatus.g_strWorkDir, "real", "sub"));
+            Directory.CreateDirectory(Path.Combine(SettingStatus.g_strWorkDir, "linkage", "sub"));
             Process.Start("ln", "-s real \"" + Path.Combine(SettingStatus.g_strWorkDir, "link") + "\"").WaitForExit();
-            Assert.True(new LinkChecker().IsLinked("link/sub/a.txt"));
-            Assert.False(new LinkChecker().IsLinked("real/sub/a.txt"));
+            LinkChecker checker = new LinkChecker();
+            Assert.True(checker.IsLinked("link/sub/a.txt"));
+            Assert.False(checker.IsLinked("real/sub/a.txt"));
+            // A sibling whose name begins with the cached link's name is not linked.
+            Assert.False(checker.IsLinked("linkage/sub/a.txt"));
         }
     }
 }

@@ -118,9 +118,11 @@ namespace LibCyvora
         {
             try
             {
-                WebClient webClient = new WebClient();
-                webClient.Credentials = CredentialCache.DefaultCredentials; // 使用WebClient进行请求不受跨域问题影响
-                webStream = webClient.DownloadData(strUrl);
+                using (WebClient webClient = new WebClient())
+                {
+                    webClient.Credentials = CredentialCache.DefaultCredentials; // 使用WebClient进行请求不受跨域问题影响
+                    webStream = webClient.DownloadData(strUrl);
+                }
             }
             catch
             {

@@ -38,8 +38,9 @@ namespace SyteRa
             m_PathNodeDic.Add(string.Empty, tmpRoot);
             foreach (string strPath in arrPaths)
             {
-                // Entries ending in '/' are folders, not files, and add no nodes.
-                if (strPath == null || strPath.Length == 0 || strPath.EndsWith("/"))
+                // Entries ending in '/' are folders, not files, and files at the top level have no
+                // folder part: neither adds nodes.
+                if (strPath == null || strPath.Length == 0 || strPath.EndsWith("/") || !strPath.Contains("/"))
                     continue;
                 int nLastIndex = strPath.LastIndexOf("/");
                 // Only the folder part builds nodes: "client/data/a.dat" gives "client/data".

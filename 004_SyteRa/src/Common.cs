@@ -25,11 +25,11 @@ namespace SyteRa
         {
             string strTrace = string.Empty;
             string strCurTracePath = SettingStatus.g_strWorkDir;
-            // Cached entries are lowercased, use '/' separators, and are matched as plain prefixes
+            // Cached entries are lowercased, use '/' separators, and are matched as folder prefixes
             // of the given path.
             foreach (string strLink in _cachedLinks)
             {
-                if (path.StartsWith(strLink))
+                if (path.StartsWith(strLink + "/"))
                     return true;
             }
             var parts = NormalizeAndSplit(path);

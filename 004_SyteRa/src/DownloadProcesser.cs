@@ -31,6 +31,7 @@ namespace SyteRa
             m_errorCount = 0;
             m_nProcSize = 0;
             m_bDone = true;
+            m_bCancel = false;
         }
         public int GetErrorCount()
         {
@@ -148,14 +149,16 @@ namespace SyteRa
                             nRetryCount--;
                             if (nRetryCount == 0)
                             {
-                                // The first failure is numbered 1.
-                                int nError = Interlocked.Increment(ref m_errorCount);
-                                if(nError == 1)
-                                    m_filePathList.ErrorMessages += "下载文件失败：\n";
-
                                 lock (m_lstError)
+                                {
+                                    // The first failure is numbered 1.
+                                    int nError = Interlocked.Increment(ref m_errorCount);
+                                    if(nError == 1)
+                                        m_filePathList.ErrorMessages += "下载文件失败：\n";
+
                                     m_lstError.Add(strPath);
-                                m_filePathList.ErrorMessages += (nError + "." + strPath + "原因：" + strReason + "\n");
+                                    m_filePathList.ErrorMessages += (nError + "." + strPath + "原因：" + strReason + "\n");
+                                }
                                 LOG.WriteLine("Error:下载文件失败：" + strPath + "\n");
 
                                 Form_UpdateProcessBar(m_workFileList.Length);
@@ -169,8 +172,11 @@ namespace SyteRa
                     Form_UpdateProcessBar(m_workFileList.Length);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // Rethrown, so Task.WaitAll fails and the job reports false.
+                LOG.WriteLine("Error: failed DoDownload..." + e.Message + "\n");
+                throw;
             }
         }
         private static bool _IsInsideDir(string strBaseDir, string strTargetPath)

@@ -113,8 +113,11 @@ namespace SyteRa
                         if (nRetryCount == 0)
                         {
                             Interlocked.Increment(ref m_errorCount);
-                            m_filePathList.ErrorMessages += ("下载文件失败: " + strPath + "原因：" + strReason + "\n");
-                            lstError.Add(strPath);
+                            lock (lstError)
+                            {
+                                m_filePathList.ErrorMessages += ("下载文件失败: " + strPath + "原因：" + strReason + "\n");
+                                lstError.Add(strPath);
+                            }
                         }
                     }
                 }
@@ -139,7 +142,8 @@ namespace SyteRa
             m_taskWork = new WorkTaskFun((strPath) =>
             {
                 if (!Pak5VersionTool.Instance().EqulePak5Hash(strPath))
-                    lstTmp.Add(strPath);
+                    lock (lstTmp)
+                        lstTmp.Add(strPath);
             });
             bool bResult = _DoBatchTaskWork();
             // On cancel or error, lstResult keeps the caller's previous list.
@@ -164,7 +168,8 @@ namespace SyteRa
                 if (!_IsCacheShaderFile(strPath))
                 {
                     if (!Pak5VersionTool.Instance().EqulePak5Hash(strPath))
-                        lstTmp.Add(strPath);
+                        lock (lstTmp)
+                            lstTmp.Add(strPath);
                     return;
                 }
                 
@@ -175,7 +180,8 @@ namespace SyteRa
                     return;
                 string strTmpBin = FileHelper.ChangeExtension(strPath, "bin");
                 if (!Pak5VersionTool.Instance().EqulePak5Hash(strTmpBin))
-                    lstTmp.Add(strTmpBin);
+                    lock (lstTmp)
+                        lstTmp.Add(strTmpBin);
                    
             });
             
@@ -188,9 +194,10 @@ namespace SyteRa
         void _Clear()
         {
             m_nArrIndex = -1;
-            // Each job starts with zero errors, zero progress and no error text.
+            // Each job starts with zero errors, zero progress, no error text and not cancelled.
             m_errorCount = 0;     
             m_nProcSize = 0;
+            m_bCancel = false;
             if(m_filePathList != null)
                 m_filePathList.ErrorMessages = string.Empty;
         }
@@ -274,7 +281,9 @@ namespace SyteRa
             catch(Exception ex)
             {
                 // An exception ends only this worker; the others go on with the remaining indexes.
+                // Rethrown, so Task.WaitAll fails and the job reports false.
                 MessageBox.Show("MultWork::_SingleTask: " + ex.Message);
+                throw;
             }
             
         }
