@@ -111,7 +111,7 @@ namespace SyteRa
                 return;
             try
             {
-                int nRetryCount = 2;
+                int nRetryCount = m_nRetryCount;
                 // Each index goes to exactly one worker. The loop ends when the counter passes the
                 // list length.
                 int i = Interlocked.Increment(ref m_nArrIndex);
@@ -166,7 +166,7 @@ namespace SyteRa
                             }
                         }
                     }
-                    nRetryCount = 2;
+                    nRetryCount = m_nRetryCount;
                     Interlocked.Increment(ref m_nProcSize);
                     i = Interlocked.Increment(ref m_nArrIndex);
                     Form_UpdateProcessBar(m_workFileList.Length);
