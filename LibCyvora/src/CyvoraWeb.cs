@@ -77,8 +77,7 @@ namespace LibCyvora
                 return false;
             }
             // With version "1.2", this gives SyteRa1.2.zip.
-            string strDownloader = DownloaderFileName + WelrizaVersionValue + "." + DownloaderExtension;
-            strUrl = strDownloader;
+            strUrl = DownloaderFileName + WelrizaVersionValue + "." + DownloaderExtension;
             return true;
         }
         public bool GetDownloaderUrl(ref string strUrl)
@@ -89,8 +88,7 @@ namespace LibCyvora
             }
             // The prefix is joined to the version without a separator, for example
             // .../SyteRa1.2.zip.
-            string strDownloader = DownloaderUrl_prefix + WelrizaVersionValue + "." + DownloaderExtension;
-            strUrl = strDownloader;
+            strUrl = DownloaderUrl_prefix + WelrizaVersionValue + "." + DownloaderExtension;
             return true;
         }
 
@@ -140,8 +138,7 @@ namespace LibCyvora
                 // access then throws into the catch below, returning false.
                 _CatchWebStream(strUrl, ref byteValue);
                 MemoryStream tMemStream = new MemoryStream(byteValue, 0, byteValue.Length);
-                Encoding VUTF8 = Encoding.UTF8;
-                using (var sr = new StreamReader(tMemStream, VUTF8))
+                using (var sr = new StreamReader(tMemStream, Encoding.UTF8))
                 {
                     // Appends rather than assigns, so the caller must pass an empty string.
                     strStream += sr.ReadToEnd();

@@ -248,7 +248,7 @@ namespace SyteRa
                 s_nIndexUpdate %= 4;
                 string strPoints = "....";
                 strPoints = strPoints.Substring(1, s_nIndexUpdate);
-                m_filePathList.DownloadStatePoints = string.Format("{0}", strPoints);
+                m_filePathList.DownloadStatePoints = strPoints;
             }
             m_filePathList.DownloadStatePoints = string.Empty;
         }

@@ -299,7 +299,7 @@ namespace SyteRa
             int nCount = m_workFileList.Length;
             // The guard skips an empty list. 37 of 200 files gives 18.
             if (nCount > 0)
-                m_filePathList.Processed = (int)(100 * ((float)m_nProcSize / (float)nCount));
+                m_filePathList.Processed = (int)(100 * ((float)m_nProcSize / nCount));
         }
 
 
@@ -316,7 +316,7 @@ namespace SyteRa
                 nCounter %= 4;
                 string strPoints = "....";
                 strPoints = strPoints.Substring(1, nCounter);
-                m_filePathList.DownloadStatePoints = string.Format("{0}", strPoints);
+                m_filePathList.DownloadStatePoints = strPoints;
             }
         }
         
