@@ -75,8 +75,8 @@ namespace LibCyvora
                 {
                     Directory.CreateDirectory(AppStartupPath + "log");//创建 log 文件夹
                 }
-                string tstr = bResult ? "Success " : "Error ";
-                File.AppendAllText(m_logFile, tstr + value + "\r\n");
+                string strResult = bResult ? "Success " : "Error ";
+                File.AppendAllText(m_logFile, strResult + value + "\r\n");
             }
         }
     }

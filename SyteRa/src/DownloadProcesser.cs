@@ -244,10 +244,10 @@ namespace SyteRa
 
                 if (m_bPause)
                     m_resetEvent.WaitOne();
-                s_nIndexUpdate++;
-                s_nIndexUpdate %= 4;
+                m_nIndexUpdate++;
+                m_nIndexUpdate %= 4;
                 string strPoints = "....";
-                strPoints = strPoints.Substring(1, s_nIndexUpdate);
+                strPoints = strPoints.Substring(1, m_nIndexUpdate);
                 m_filePathList.DownloadStatePoints = strPoints;
             }
             m_filePathList.DownloadStatePoints = string.Empty;
@@ -276,7 +276,7 @@ namespace SyteRa
 
         ManualResetEvent m_resetEvent = new ManualResetEvent(true);
         Task m_tsNetStream;
-        int s_nIndexUpdate;
+        int m_nIndexUpdate;
 
         int m_nArrIndex = -1;
         int m_errorCount = 0;

@@ -54,8 +54,8 @@ namespace UpdaterForPak5
                     LibCyvora.CyvoraLog.WriteLine("Error: g_InitHttpFile failed...");
                     throw new Exception("g_InitHttpFile failed");
                 }
-                MainWindow maxWindow = new MainWindow();
-                maxWindow.Show();
+                MainWindow mainWindow = new MainWindow();
+                mainWindow.Show();
 
             }
             catch (Exception ex)
